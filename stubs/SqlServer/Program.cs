@@ -175,11 +175,7 @@ internal class Catalog
                 }
             }
         }
-        catch (IOException e)
-        {
-            throw CannotOpen(path, e);
-        }
-        catch (UnauthorizedAccessException e)
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
         {
             throw CannotOpen(path, e);
         }
@@ -469,23 +465,13 @@ internal class Session
         }
 
         if (!string.Equals(user, "sa", StringComparison.OrdinalIgnoreCase) || Encoding.Unicode.GetString(pwd) != password)
-        {
-            Error(new SqlException(18456, $"Login failed for user '{user}'."), 14);
-            Done(0x02, 0, 0);
-            Flush();
-            return false;
-        }
+            return Refuse(new SqlException(18456, $"Login failed for user '{user}'."), 14);
 
         string initial = LoginField(body, 68);
         lock (catalog)
         {
             if (initial.Length > 0 && !catalog.Databases.ContainsKey(initial))
-            {
-                Error(new SqlException(4060, $"Cannot open database \"{initial}\" requested by the login. The login failed."), 11);
-                Done(0x02, 0, 0);
-                Flush();
-                return false;
-            }
+                return Refuse(new SqlException(4060, $"Cannot open database \"{initial}\" requested by the login. The login failed."), 11);
         }
 
         var program = Encoding.Unicode.GetBytes("SQL Server stand-in");
@@ -499,6 +485,15 @@ internal class Session
         UseDatabase(initial.Length > 0 ? initial : database);
         Done(0, 0, 0);
         return true;
+    }
+
+    /// <summary>Answers a login with an error; the caller then closes the connection.</summary>
+    private bool Refuse(SqlException e, byte severity)
+    {
+        Error(e, severity);
+        Done(0x02, 0, 0);
+        Flush();
+        return false;
     }
 
     private static byte[] VarChar(string value, string old)
