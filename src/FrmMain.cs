@@ -1211,10 +1211,10 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
         {
             if (bolDays == false)
             {
-                // The name must be followed by "_" and a digit. So "Sales" matches
-                // "Sales_yyyyMMdd_HHmmss.7z" but not "Sales_Old_..." files of another database
-                // whose name only starts the same way.
-                string strRegex = @"^" + System.Text.RegularExpressions.Regex.Escape(DbName) + @"_\d+";
+                // The name must be followed by the whole stamp and the extension. So "Sales" matches
+                // "Sales_yyyyMMdd_HHmmss.7z" but not "Sales_Old_..." or "Sales_1_..." files of another
+                // database whose name only starts the same way.
+                string strRegex = @"^" + System.Text.RegularExpressions.Regex.Escape(DbName) + @"_\d{8}_\d{6}\.[^.]+$";
                 var regE = new System.Text.RegularExpressions.Regex(strRegex);
                 var dir = new System.IO.DirectoryInfo(strBKDir.TrimEnd('\\'));
                 System.IO.FileInfo[] files = dir.GetFiles(DbName + "_*.*")
@@ -1348,9 +1348,9 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                     string stExtBk = Path.GetExtension(stBKfile);
                     string stNameBk = Path.GetFileName(stBKfile);
                     bolFin = false;
-                    // ".7z" is matched in any case, ".zip" only in lower case. Both are extracted
-                    // with the 7-Zip tool.
-                    if (Operators.CompareString(stExtBk.ToLower(), ".7z", false) == 0 | Operators.CompareString(stExtBk, ".zip", false) == 0)
+                    // ".7z" and ".zip" are matched in any case. Both are extracted with the 7-Zip
+                    // tool.
+                    if (Operators.CompareString(stExtBk.ToLower(), ".7z", false) == 0 | Operators.CompareString(stExtBk.ToLower(), ".zip", false) == 0)
                     {
                         ExtractAllFrom7z(stBKfile, Environment.CurrentDirectory + @"\tmpDir");
                         // The archive is expected to hold a .bak with the archive's base name,
@@ -1367,10 +1367,9 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                         MsgData("Error al recuperar " + Path.GetFileNameWithoutExtension(stBKfile), Path.GetFileNameWithoutExtension(stBKfile) + " Recuperada");
                     }
 
-                    // bolFin is true only after a successful restore. For .7z and .zip input the
-                    // deleted file is the extracted copy in tmpDir, but for a .bak or .bk chosen
-                    // directly it is the user's own file.
-                    if (bolFin)
+                    // bolFin is true only after a successful restore. Only the extracted copy in
+                    // tmpDir of a .7z or .zip is deleted; a .bak or .bk chosen directly is kept.
+                    if (bolFin && stBKfile != stBKtemp)
                     {
                         try
                         {
@@ -1730,7 +1729,8 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
                     scriptFolder = Path.GetDirectoryName(openFile.FileName);
                     // The whole file is sent as one batch on the UI thread, and SqlCommand does
                     // not process GO separators.
-                    restoreBackupScript = My.MyProject.Computer.FileSystem.OpenTextFileReader(openFile.FileName).ReadToEnd();
+                    using (var reader = My.MyProject.Computer.FileSystem.OpenTextFileReader(openFile.FileName))
+                        restoreBackupScript = reader.ReadToEnd();
                     try
                     {
                         using (var conn = new System.Data.SqlClient.SqlConnection(cnt))

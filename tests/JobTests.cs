@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -127,6 +128,16 @@ namespace SQL_DB_Backup.Tests
                 Assert.Equal(Path.Combine(folder, "Emp_000777_2024_log.ldf"), restored[7]);
                 Assert.Equal("SA", restored[2]);
                 Assert.Contains("Emp_000777_2024", Listed(form));
+
+                // A .bak chosen directly is restored and, being the user's own file, kept.
+                Process.Start("7za", $"e -o\"{s.Work}\" \"{s.Archives("Emp_000123_2024")[0]}\"").WaitForExit();
+                string bak = Assert.Single(Directory.GetFiles(s.Work, "*.Bak"));
+                Setup.SetField(form, "bolUseNewLic", false);
+                Setup.SetField(form, "lstRestore", new List<string> { bak });
+                form.BgwRestore.RunWorkerAsync();
+                Setup.Wait(form.BgwRestore);
+                Assert.Equal(Path.Combine(folder, "Emp_000123_2024.mdf"), s.Database("Emp_000123_2024")[4]);
+                Assert.True(File.Exists(bak));
             }
         }
 
@@ -146,12 +157,14 @@ namespace SQL_DB_Backup.Tests
                 Archive(s, "Shop_20200101_000000.7z", 30);
                 Archive(s, "Shop_20200102_000000.7z", 20);
                 Archive(s, "Shop_Old_20200101_000000.7z", 40);
+                Archive(s, "Shop_1_20200101_000000.7z", 50);
                 form.BackupDBs();
                 Setup.Wait(form.BgwBackup);
                 var kept = s.Archives("Shop").Select(Path.GetFileName).ToArray();
                 Assert.Equal(2, kept.Length);
                 Assert.Contains("Shop_20200102_000000.7z", kept);
                 Assert.True(File.Exists(Path.Combine(s.Backups, "Shop_Old_20200101_000000.7z")));
+                Assert.True(File.Exists(Path.Combine(s.Backups, "Shop_1_20200101_000000.7z")));
             }
         }
 
