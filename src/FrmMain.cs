@@ -94,7 +94,7 @@ namespace SQL_DB_Backup
 
             // The default folder exists even when the .dat file later points elsewhere.
             Directory.CreateDirectory(strBKDir.TrimEnd('\\'));
-            TxbServer.Text = Dns.GetHostName().ToString().ToUpper() + @"\SQLEXPRESS,1433";
+            TxbServer.Text = Dns.GetHostName().ToUpper() + @"\SQLEXPRESS,1433";
             TxbPath.Text = strBKDir.TrimEnd('\\');
 
             // The .dat file holds four lines: server, backup folder, retention value, and the
@@ -106,7 +106,7 @@ namespace SQL_DB_Backup
                     string[] f = File.ReadAllLines(strDatFile);
                     if (f[0] == string.Empty)
                     {
-                        f[0] = Dns.GetHostName().ToString();
+                        f[0] = Dns.GetHostName();
                     }
 
                     if (f[1] == string.Empty)
@@ -116,14 +116,14 @@ namespace SQL_DB_Backup
 
                     if (f[2] == string.Empty)
                     {
-                        f[2] = Conversions.ToString(10);
+                        f[2] = "10";
                     }
 
                     try
                     {
                         if (f[3] == string.Empty)
                         {
-                            f[3] = Conversions.ToString(1);
+                            f[3] = "1";
                         }
 
                         // A missing fourth line or an unreadable flag falls back to day mode.
@@ -160,7 +160,7 @@ namespace SQL_DB_Backup
 
                 using (var w = new StreamWriter(strDatFile, false))
                 {
-                    w.WriteLine(Dns.GetHostName().ToString().ToUpper() + @"\SQLEXPRESS,1433");
+                    w.WriteLine(Dns.GetHostName().ToUpper() + @"\SQLEXPRESS,1433");
                     w.WriteLine(strBKDir);
                     w.WriteLine(intDays);
                     // New settings start in day mode.
@@ -177,7 +177,7 @@ namespace SQL_DB_Backup
 
             // Index 0 is the executable path and is checked too. Switches are compared
             // case-sensitively and run in command-line order before the form is shown.
-            int loopTo = Conversions.ToInteger((Environment.GetCommandLineArgs().Count() - 1).ToString());
+            int loopTo = Environment.GetCommandLineArgs().Length - 1;
 
             for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
             {
@@ -577,7 +577,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 p.StartInfo.Verb = "runas";
                 p.StartInfo.CreateNoWindow = true;
                 p.Start();
-                string prCode;
+                int prCode;
                 var myWriter = p.StandardInput;
                 var myOutput = p.StandardOutput;
                 var myError = p.StandardError;
@@ -597,7 +597,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
 
                 myWriter.Close();
                 p.WaitForExit();
-                prCode = Conversions.ToString(p.ExitCode);
+                prCode = p.ExitCode;
                 p.Close();
                 try
                 {
@@ -629,11 +629,11 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 }
 
                 // Exit code 1 is 7-Zip's warning code and counts as success, as does 0.
-                if (Conversions.ToDouble(prCode) == 0d)
+                if (prCode == 0)
                 {
                     return true;
                 }
-                else if (Conversions.ToDouble(prCode) == 1d)
+                else if (prCode == 1)
                 {
                     return true;
                 }
@@ -834,7 +834,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 p.StartInfo.Verb = "runas";
                 p.StartInfo.CreateNoWindow = true;
                 p.Start();
-                string prCode;
+                int prCode;
                 var myWriter = p.StandardInput;
                 var myOutput = p.StandardOutput;
                 var myError = p.StandardError;
@@ -852,14 +852,14 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
 
                 myWriter.Close();
                 p.WaitForExit();
-                prCode = Conversions.ToString(p.ExitCode);
+                prCode = p.ExitCode;
                 p.Close();
 
-                if (Conversions.ToDouble(prCode) == 0d)
+                if (prCode == 0)
                 {
                     return true;
                 }
-                else if (Conversions.ToDouble(prCode) == 1d)
+                else if (prCode == 1)
                 {
                     return true;
                 }
@@ -931,7 +931,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 dgv.RowHeadersDefaultCellStyle.Font = new System.Drawing.Font("Consolas", 8.0f, System.Drawing.FontStyle.Regular);
                 dgv.RowHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
                 dgv.RowHeadersVisible = false;
-                dgv.RowHeadersWidth = Conversions.ToInteger("55");
+                dgv.RowHeadersWidth = 55;
                 dgv.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                 dgv.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
                 dgv.ColumnHeadersVisible = true;
@@ -1226,7 +1226,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                     // Files are sorted oldest first, and the oldest ones beyond intDays are
                     // deleted. In count mode intDays is a count, not days. With 12 archives and
                     // intDays 10, loopTo is 1, so files[0] and files[1] go and the newest 10 stay.
-                    int loopTo = checked(files.Length - intDays - 1);
+                    int loopTo = files.Length - intDays - 1;
                     for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
                         files[i].Delete();
                 }
