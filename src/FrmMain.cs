@@ -132,7 +132,6 @@ namespace SQL_DB_Backup
                     catch (Exception q)
                     {
                         ProjectData.SetProjectError(q);
-                        var err = q;
                         bolDays = true;
                         ProjectData.ClearProjectError();
                     }
@@ -150,7 +149,6 @@ namespace SQL_DB_Backup
                 catch (Exception r)
                 {
                     ProjectData.SetProjectError(r);
-                    var err = r;
                     ProjectData.ClearProjectError();
                 }
 
@@ -179,7 +177,7 @@ namespace SQL_DB_Backup
             // case-sensitively and run in command-line order before the form is shown.
             int loopTo = Environment.GetCommandLineArgs().Length - 1;
 
-            for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
+            for (int i = 0; i <= loopTo; i++)
             {
                 if (Operators.CompareString(Environment.GetCommandLineArgs()[i], "/a", false) == 0 | Operators.CompareString(Environment.GetCommandLineArgs()[i], "-a", false) == 0)
                 {
@@ -381,8 +379,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData(err.Message, "Error BackupDb " + strDBName);
+                MsgData(errout.Message, "Error BackupDb " + strDBName);
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -412,8 +409,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData(err.Message, "Error");
+                MsgData(errout.Message, "Error");
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -465,8 +461,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData(err.Message, "Error");
+                MsgData(errout.Message, "Error");
                 res = false;
                 ProjectData.ClearProjectError();
             }
@@ -497,7 +492,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
                 ProjectData.ClearProjectError();
             }
         }
@@ -537,8 +531,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData("Error en 7z de " + strZipname + "\r\n" + err.Message, "Error 7z " + strZipname + "");
+                MsgData("Error en 7z de " + strZipname + "\r\n" + errout.Message, "Error 7z " + strZipname + "");
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -608,7 +601,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 catch (Exception errout)
                 {
                     ProjectData.SetProjectError(errout);
-                    Exception err = errout;
                     ProjectData.ClearProjectError();
                 }
 
@@ -623,7 +615,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                     catch (Exception errout)
                     {
                         ProjectData.SetProjectError(errout);
-                        Exception err = errout;
                         ProjectData.ClearProjectError();
                     }
                 }
@@ -645,8 +636,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData("Error 7Z: " + err.Message, "Error 7z");
+                MsgData("Error 7Z: " + errout.Message, "Error 7z");
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -676,8 +666,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                             bool bl1 = false;
                             foreach (string uni in lstUniq)
                             {
-                                string u = uni;
-                                u = u.TrimStart().TrimEnd();
+                                string u = uni.Trim();
                                 if (string.Equals(n, u, StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     bl1 = true;
@@ -723,8 +712,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                                 catch (Exception errout)
                                 {
                                     ProjectData.SetProjectError(errout);
-                                    Exception err = errout;
-                                    MsgData(err.Message, "Error");
+                                    MsgData(errout.Message, "Error");
                                     ProjectData.ClearProjectError();
                                 }
 
@@ -735,8 +723,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                                 catch (Exception errout)
                                 {
                                     ProjectData.SetProjectError(errout);
-                                    Exception err = errout;
-                                    MsgData(err.Message, "Error");
+                                    MsgData(errout.Message, "Error");
                                     ProjectData.ClearProjectError();
                                 }
                             }
@@ -799,13 +786,11 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
         {
             try
             {
-                bool t = _7zUn7z(strZipname, strTargetDir);
-                return t;
+                return _7zUn7z(strZipname, strTargetDir);
             }
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -871,8 +856,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData("Error UnZip: " + err.Message, "Error");
+                MsgData("Error UnZip: " + errout.Message, "Error");
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -883,27 +867,24 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             try
             {
                 mlstResourceFiles.Clear();
-                IEnumerable<object> resources = default;
                 // A resource key with "_" becomes a file name with ".", written next to the
                 // working directory.
-                resources = My.Resources.Resources.ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentCulture, true, true).OfType<object>();
+                IEnumerable<object> resources = My.Resources.Resources.ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentCulture, true, true).OfType<object>();
                 foreach (DictionaryEntry r in resources)
                 {
-                    string sKey = r.Key.ToString();
-                    sKey = r.Key.ToString().Replace("_", ".");
-                    mlstResourceFiles.Add(Environment.CurrentDirectory + @"\" + (sKey));
+                    string sKey = r.Key.ToString().Replace("_", ".");
+                    mlstResourceFiles.Add(Environment.CurrentDirectory + @"\" + sKey);
                     // Existing files are kept, so a file already on disk is used instead of the
                     // embedded copy.
-                    if (!File.Exists(Environment.CurrentDirectory + @"\" + (sKey)))
+                    if (!File.Exists(Environment.CurrentDirectory + @"\" + sKey))
                     {
-                        File.WriteAllBytes(Environment.CurrentDirectory + @"\" + (sKey), (byte[])r.Value);
+                        File.WriteAllBytes(Environment.CurrentDirectory + @"\" + sKey, (byte[])r.Value);
                     }
                 }
             }
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
                 ProjectData.ClearProjectError();
             }
         }
@@ -1012,7 +993,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
                 ProjectData.ClearProjectError();
             }
         }
@@ -1036,7 +1016,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
                 ProjectData.ClearProjectError();
             }
         }
@@ -1180,7 +1159,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                         catch (Exception errout)
                         {
                             ProjectData.SetProjectError(errout);
-                            Exception err = errout;
                             ProjectData.ClearProjectError();
                         }
                     }
@@ -1199,7 +1177,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                         catch (Exception errout)
                         {
                             ProjectData.SetProjectError(errout);
-                            Exception err = errout;
                             ProjectData.ClearProjectError();
                         }
                     }
@@ -1227,7 +1204,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                     // deleted. In count mode intDays is a count, not days. With 12 archives and
                     // intDays 10, loopTo is 1, so files[0] and files[1] go and the newest 10 stay.
                     int loopTo = files.Length - intDays - 1;
-                    for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
+                    for (int i = 0; i <= loopTo; i++)
                         files[i].Delete();
                 }
             }
@@ -1346,7 +1323,6 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 {
                     stBKfile = stBKtemp;
                     string stExtBk = Path.GetExtension(stBKfile);
-                    string stNameBk = Path.GetFileName(stBKfile);
                     bolFin = false;
                     // ".7z" and ".zip" are matched in any case. Both are extracted with the 7-Zip
                     // tool.
@@ -1378,8 +1354,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                         catch (Exception errout)
                         {
                             ProjectData.SetProjectError(errout);
-                            Exception err = errout;
-                            MsgData(err.Message, "Error");
+                            MsgData(errout.Message, "Error");
                             ProjectData.ClearProjectError();
                         }
                     }
@@ -1531,8 +1506,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 catch (Exception errout)
                 {
                     ProjectData.SetProjectError(errout);
-                    Exception err = errout;
-                    MsgData(err.Message, "Error on " + errover);
+                    MsgData(errout.Message, "Error on " + errover);
                     ProjectData.ClearProjectError();
                     return false;
                 }
@@ -1600,8 +1574,7 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
                 catch (Exception errout)
                 {
                     ProjectData.SetProjectError(errout);
-                    Exception err = errout;
-                    MsgData(err.Message, "Error");
+                    MsgData(errout.Message, "Error");
                     res = false;
                     bolFin = false;
                     ProjectData.ClearProjectError();
@@ -1656,8 +1629,7 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData(err.Message, "Error");
+                MsgData(errout.Message, "Error");
                 ProjectData.ClearProjectError();
             }
 
@@ -1693,8 +1665,7 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
             catch (Exception errout)
             {
                 ProjectData.SetProjectError(errout);
-                Exception err = errout;
-                MsgData(err.Message, "Error");
+                MsgData(errout.Message, "Error");
                 ProjectData.ClearProjectError();
             }
 
@@ -1749,8 +1720,7 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
                     catch (Exception errout)
                     {
                         ProjectData.SetProjectError(errout);
-                        Exception err = errout;
-                        MsgData(err.Message, "Error");
+                        MsgData(errout.Message, "Error");
                         ProjectData.ClearProjectError();
                     }
                 }
