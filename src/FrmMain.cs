@@ -388,7 +388,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
         public bool AutoCloseDB(string strDBName, string autoclose)
         {
             // autoclose is inserted unquoted. Callers here pass only "ON" or "OFF".
-            string cmdBk = $@"ALTER DATABASE {QuoteName(strDBName)} SET AUTO_CLOSE {autoclose};";
+            string cmdAutoClose = $@"ALTER DATABASE {QuoteName(strDBName)} SET AUTO_CLOSE {autoclose};";
 
             string cnt = @"Server=" + strServerName + ";uid=sa;pwd=YOUR_SA_PASSWORD;";
             try
@@ -397,7 +397,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 {
 
                     conn.Open();
-                    using (var command = new System.Data.SqlClient.SqlCommand(cmdBk, conn))
+                    using (var command = new System.Data.SqlClient.SqlCommand(cmdAutoClose, conn))
                     {
                         command.ExecuteNonQuery();
                     }
@@ -526,7 +526,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
         {
             try
             {
-                return _7z7z(strZipname, strFiles);
+                return Run7zAdd(strZipname, strFiles);
             }
             catch (Exception errout)
             {
@@ -545,7 +545,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             }
         }
 
-        public bool _7z7z(string strZipname, string strFiles)
+        public bool Run7zAdd(string strZipname, string strFiles)
         {
             try
             {
@@ -663,17 +663,17 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                         if (uniqBd.Contains(","))
                         {
                             var lstUniq = uniqBd.Split(',');
-                            bool bl1 = false;
+                            bool listed = false;
                             foreach (string uni in lstUniq)
                             {
                                 string u = uni.Trim();
                                 if (string.Equals(n, u, StringComparison.CurrentCultureIgnoreCase))
                                 {
-                                    bl1 = true;
+                                    listed = true;
                                 }
                             }
 
-                            if (!bl1)
+                            if (!listed)
                                 continue;
                         }
                         else if (!string.Equals(n, uniqBd, StringComparison.CurrentCultureIgnoreCase))
@@ -786,7 +786,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
         {
             try
             {
-                return _7zUn7z(strZipname, strTargetDir);
+                return Run7zExtract(strZipname, strTargetDir);
             }
             catch (Exception errout)
             {
@@ -796,7 +796,7 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
             }
         }
 
-        public bool _7zUn7z(string strFile, string strDest)
+        public bool Run7zExtract(string strFile, string strDest)
         {
             try
             {
@@ -1392,9 +1392,9 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
         {
             bool res;
             string dbname = string.Empty;
-            string tempst = string.Empty;
-            string tempst1 = string.Empty;
-            string tempcon = string.Empty;
+            string firstPart = string.Empty;
+            string secondPart = string.Empty;
+            string thirdPart = string.Empty;
 
             string fileNameNoEx = Path.GetFileNameWithoutExtension(strFile);
 
@@ -1409,19 +1409,19 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 {
                     case 0:
                         {
-                            tempst = fileNameNoEx.Split('_')[i];
+                            firstPart = fileNameNoEx.Split('_')[i];
                             break;
                         }
 
                     case 1:
                         {
-                            tempst1 = fileNameNoEx.Split('_')[i];
+                            secondPart = fileNameNoEx.Split('_')[i];
                             break;
                         }
 
                     case 2:
                         {
-                            tempcon = fileNameNoEx.Split('_')[i];
+                            thirdPart = fileNameNoEx.Split('_')[i];
                             break;
                         }
                 }
@@ -1429,37 +1429,37 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
 
             if (patternMatches < 3)
             {
-                dbname = tempst;
+                dbname = firstPart;
             }
-            else if (tempst.StartsWith("bddot", StringComparison.OrdinalIgnoreCase))
+            else if (firstPart.StartsWith("bddot", StringComparison.OrdinalIgnoreCase))
             {
                 if (bolUseNewLic)
                 {
-                    dbname = tempst + "_" + newLic;
+                    dbname = firstPart + "_" + newLic;
                 }
                 else
                 {
-                    dbname = tempst + "_" + tempst1;
+                    dbname = firstPart + "_" + secondPart;
                 }
             }
-            else if (tempst1.StartsWith("ventas", StringComparison.OrdinalIgnoreCase))
+            else if (secondPart.StartsWith("ventas", StringComparison.OrdinalIgnoreCase))
             {
-                dbname = tempst + "_" + tempst1;
+                dbname = firstPart + "_" + secondPart;
             }
             else if (bolUseNewLic)
             {
-                if (Versioned.IsNumeric(tempst1))
+                if (Versioned.IsNumeric(secondPart))
                 {
-                    dbname = tempst + "_" + newLic + "_" + tempcon;
+                    dbname = firstPart + "_" + newLic + "_" + thirdPart;
                 }
                 else
                 {
-                    dbname = tempst + "_" + tempst1;
+                    dbname = firstPart + "_" + secondPart;
                 }
             }
             else
             {
-                dbname = tempst + "_" + tempst1 + "_" + tempcon;
+                dbname = firstPart + "_" + secondPart + "_" + thirdPart;
             }
 
             res = false;
@@ -1527,11 +1527,11 @@ TO DISK = '{EscapeLiteral(strDbFileBak)}'
                 {
                     // Replace changes every occurrence of the old licence text in the full path,
                     // directory included, not just the file name.
-                    if (Versioned.IsNumeric(tempst1))
-                        physicalDataName = physicalDataName.Replace(tempst1, newLic);
+                    if (Versioned.IsNumeric(secondPart))
+                        physicalDataName = physicalDataName.Replace(secondPart, newLic);
 
-                    if (Versioned.IsNumeric(tempst1))
-                        physicalLogName = physicalLogName.Replace(tempst1, newLic);
+                    if (Versioned.IsNumeric(secondPart))
+                        physicalLogName = physicalLogName.Replace(secondPart, newLic);
                 }
 
                 Directory.CreateDirectory(filePath);
@@ -1586,9 +1586,9 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
 
         private string GetLogicalFileNames(string backupFilePath)
         {
-            string dummyName = string.Empty;
+            string dataName = string.Empty;
             string logName = string.Empty;
-            string dummyPath = string.Empty;
+            string dataPath = string.Empty;
             string logPath = string.Empty;
 
             var connectionString = @"Server=" + strServerName + ";uid=sa;pwd=YOUR_SA_PASSWORD;Database=master";
@@ -1609,8 +1609,8 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
                             // not moved.
                             if (Operators.CompareString(Conversions.ToString(reader["Type"]), "D", false) == 0)
                             {
-                                dummyName = Conversions.ToString(reader["LogicalName"]);
-                                dummyPath = reader["PhysicalName"].ToString();
+                                dataName = Conversions.ToString(reader["LogicalName"]);
+                                dataPath = reader["PhysicalName"].ToString();
                             }
 
                             if (Operators.CompareString(Conversions.ToString(reader["Type"]), "L", false) == 0)
@@ -1623,7 +1623,7 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
 
                     // The field order is logical data, logical log, physical data, physical log.
                     // RestoreDB splits by this order.
-                    return dummyName + ";" + logName + ";" + dummyPath + ";" + logPath;
+                    return dataName + ";" + logName + ";" + dataPath + ";" + logPath;
                 }
             }
             catch (Exception errout)
@@ -1695,20 +1695,20 @@ ALTER AUTHORIZATION ON DATABASE::{QuoteName(strdbname)} TO SA
 
                 if (openFile.ShowDialog() == DialogResult.OK)
                 {
-                    string restoreBackupScript;
+                    string scriptText;
                     string cnt = @"Server=" + strServerName + ";uid=sa;pwd=YOUR_SA_PASSWORD;";
                     scriptFolder = Path.GetDirectoryName(openFile.FileName);
                     // The whole file is sent as one batch on the UI thread, and SqlCommand does
                     // not process GO separators.
                     using (var reader = My.MyProject.Computer.FileSystem.OpenTextFileReader(openFile.FileName))
-                        restoreBackupScript = reader.ReadToEnd();
+                        scriptText = reader.ReadToEnd();
                     try
                     {
                         using (var conn = new System.Data.SqlClient.SqlConnection(cnt))
                         {
 
                             conn.Open();
-                            using (var command = new System.Data.SqlClient.SqlCommand(restoreBackupScript, conn))
+                            using (var command = new System.Data.SqlClient.SqlCommand(scriptText, conn))
                             {
                                 command.ExecuteNonQuery();
                             }
